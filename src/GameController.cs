@@ -765,12 +765,12 @@ public class GameController : MonoBehaviour
             }
 
             int tubeRemoveCount = tubesToRemove.Count;
-            // Same front-of-list removal as for platforms: the threshold scan stops at the first
-            // tube still in range, and each Remove shifts the list left.
+            // Same front-of-list removal as for platforms: the tubes collected by the threshold
+            // scan are recycled and taken out of the list.
             for (int i = 0; i < tubeRemoveCount; i++)
             {
-                spawnedTubes[i].Recycle();
-                spawnedTubes.Remove(spawnedTubes[i]);
+                tubesToRemove[i].Recycle();
+                spawnedTubes.Remove(tubesToRemove[i]);
             }
 
             tubesToRemove.Clear();
@@ -2450,14 +2450,12 @@ SpawnTube(startZ);
 
         int removeCount = platformsToRemove.Count;
         // The removed platforms are a run at the front of the list (the scan stops at the first
-        // one still in range), so removing index i after earlier removals is meant to take the
-        // front items. Each Remove shifts the list left, so with two or more to remove the indices
-        // skip entries.
+        // one still in range); each one collected is recycled and taken out of the list.
         for (int i = 0; i < removeCount; i++)
         {
             
-            spawnedPlatforms[i]._Recycle();
-            spawnedPlatforms.Remove(spawnedPlatforms[i]);
+            platformsToRemove[i]._Recycle();
+            spawnedPlatforms.Remove(platformsToRemove[i]);
         }
 
         platformsToRemove.Clear();

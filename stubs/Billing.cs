@@ -1,0 +1,49 @@
+// Stand-in for the app store's billing of the one in-app product (remove ads): it answers unpaid.
+// Only a test's own call to AnswerPaid(true) makes later answers paid.
+using System;
+
+public static class Billing
+{
+    public class Answer
+    {
+        public bool paid;
+        public string productId;
+        public string currency;
+        public double price;
+        public string receipt;
+        public string signature;
+    }
+
+    private static bool answerPaid;
+
+    public static void Purchase(string productId, Action<Answer> onAnswer)
+    {
+        Console.WriteLine("[Billing] Purchase " + productId + " -> " + (answerPaid ? "paid" : "unpaid"));
+        onAnswer(MakeAnswer(productId));
+    }
+
+    public static void Restore(string productId, Action<Answer> onAnswer)
+    {
+        Console.WriteLine("[Billing] Restore " + productId + " -> " + (answerPaid ? "paid" : "unpaid"));
+        onAnswer(MakeAnswer(productId));
+    }
+
+    public static void AnswerPaid(bool paid)
+    {
+        Console.WriteLine("[Billing] AnswerPaid " + paid);
+        answerPaid = paid;
+    }
+
+    private static Answer MakeAnswer(string productId)
+    {
+        Answer answer = new Answer { paid = answerPaid, productId = productId };
+        if (answerPaid)
+        {
+            answer.currency = "USD";
+            answer.price = 1.99;
+            answer.receipt = "receipt-" + productId;
+            answer.signature = "signature-" + productId;
+        }
+        return answer;
+    }
+}
