@@ -16,11 +16,7 @@ public static class ObjectPool {
 	/// Makes the prefab's pool if needed and fills it with inactive instances up to initialSize.
 	/// </summary>
 	public static void CreatePool(this GameObject prefab, int initialSize) {
-		List<GameObject> list;
-		if (!pooledObjects.TryGetValue(prefab, out list)) {
-			list = new List<GameObject>();
-			pooledObjects.Add(prefab, list);
-		}
+		List<GameObject> list = PoolOf(prefab);
 		list.RemoveAll(obj => obj == null);
 		while (list.Count < initialSize) {
 			GameObject obj = UnityEngine.Object.Instantiate(prefab);
@@ -34,17 +30,11 @@ public static class ObjectPool {
 	}
 
 	/// <summary>
-	/// Returns an active instance under parent at the local position. Only prefabs with a pool
-	/// (CreatePool) have their instances taken back by Recycle.
+	/// Returns an active instance under parent at the local position; a prefab's pool is made at its
+	/// first spawn if CreatePool did not make it.
 	/// </summary>
 	public static GameObject Spawn(this GameObject prefab, Transform parent, Vector3 position) {
-		List<GameObject> list;
-		if (!pooledObjects.TryGetValue(prefab, out list)) {
-			GameObject single = UnityEngine.Object.Instantiate(prefab, parent);
-			single.transform.localPosition = position;
-			return single;
-		}
-
+		List<GameObject> list = PoolOf(prefab);
 		GameObject obj = null;
 		while (obj == null && list.Count > 0) {
 			obj = list[list.Count - 1];
@@ -60,6 +50,15 @@ public static class ObjectPool {
 		obj.SetActive(true);
 		spawnedObjects[obj] = prefab;
 		return obj;
+	}
+
+	private static List<GameObject> PoolOf(GameObject prefab) {
+		List<GameObject> list;
+		if (!pooledObjects.TryGetValue(prefab, out list)) {
+			list = new List<GameObject>();
+			pooledObjects.Add(prefab, list);
+		}
+		return list;
 	}
 
 	/// <summary>

@@ -24,8 +24,6 @@ public class PlatformController : PlatformController_Old1 {
 	[SerializeField] private GameObject checker;
 
 	private GameController gameController;
-	private AppController appController;
-	private bool leveling;
 	private bool red;
 
 	private float angle;
@@ -44,8 +42,6 @@ public class PlatformController : PlatformController_Old1 {
 		base.Setup(zPos, 0f);
 
 		this.gameController = gameController;
-		this.appController = appController;
-		this.leveling = leveling;
 		this.red = red;
 
 		transform.localPosition = new Vector3(0f, 0f, zPos);
