@@ -681,6 +681,9 @@ public static class Engine
             Finish(co, false);
             return;
         }
+        // Coroutines waiting on the same kind of yield resume in the order they yielded, as in Unity.
+        coroutines.Remove(co);
+        coroutines.Add(co);
         co.waitingOn = null;
         co.custom = null;
         co.minFrame = Time.frameCount + 1;
