@@ -26,7 +26,6 @@ public static class ShopPanel
         Animation panelAnim = panel.gameObject.AddComponent<Animation>();
 
         Button[] ballButtons = new Button[ballCount];
-        Image[] ballImages = new Image[ballCount];
         GameObject[] lockedMarks = new GameObject[ballCount];
         Sprite[] ballSprites = new Sprite[ballCount];
 
@@ -45,7 +44,6 @@ public static class ShopPanel
             button.onClick.AddListener(() => shop.OnBallButton(index));
 
             ballButtons[i] = button;
-            ballImages[i] = image;
             lockedMarks[i] = global::Build.Node("Locked", image.transform, true);
         }
 
@@ -60,7 +58,6 @@ public static class ShopPanel
         global::Build.Set(shop, "inPosition", inPosition);
         global::Build.Set(shop, "panelAnim", panelAnim);
         global::Build.Set(shop, "ballButtons", ballButtons);
-        global::Build.Set(shop, "ballImages", ballImages);
         global::Build.Set(shop, "lockedMarks", lockedMarks);
         global::Build.Set(shop, "selectedMark", selectedMark);
         global::Build.Set(shop, "ballSprites", ballSprites);

@@ -21,7 +21,6 @@ public class ShopController : MonoBehaviour
 
     [Header("Balls")]
     [SerializeField] private Button[] ballButtons;
-    [SerializeField] private Image[] ballImages;
     [SerializeField] private GameObject[] lockedMarks;
     [SerializeField] private RectTransform selectedMark;
     [SerializeField] private Sprite[] ballSprites;
@@ -71,6 +70,11 @@ public class ShopController : MonoBehaviour
         else
         {
             SetOut(false);
+
+            // MenuController.OnStartButton closes the shop through here after it has made the start
+            // button unclickable, so the start button is made clickable again.
+            menuController.startButtonClickable = true;
+
             gameController.Show(selectedBall);
             menuController.OnCloseShop();
             menuController.PlayButtonSound();
