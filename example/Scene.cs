@@ -194,12 +194,12 @@ public class Scene
 
         Animation settings = Ui<Animation>("Settings", canvas);
         Image settingsPanel = Ui<Image>("SettingsPanel", settings.transform);
-        Text progressEndLeft = Ui<Text>("LevelNow", Ui<Image>("LevelNowSquare", canvas).transform);
-        Text progressEndRight = Ui<Text>("LevelNext", Ui<Image>("LevelNextSquare", canvas).transform);
         Slider progressSlider = Ui<Slider>("ProgressSlider", canvas);
         progressSlider.gameObject.SetActive(false);
         Slider levelSlider = Ui<Slider>("LevelProgressSlider", canvas);
         levelSlider.gameObject.SetActive(false);
+        Text progressEndLeft = Ui<Text>("LevelNow", Ui<Image>("LevelNowSquare", levelSlider.transform).transform);
+        Text progressEndRight = Ui<Text>("LevelNext", Ui<Image>("LevelNextSquare", levelSlider.transform).transform);
         Animation radialCircle = Ui<Animation>("RadialCircle", canvas);
         radialCircle.gameObject.SetActive(false);
         Button unlockUse = Ui<Button>("UnlockUseButton", Ui<Animation>("UnlockUse", canvas).transform);

@@ -150,7 +150,8 @@ public class ChallengesController : MonoBehaviour
 
     public void OnLevelButton(int index)
     {
-        if (!interactable || challengeActive)
+        // The tutorial (level 0) comes before any challenge: its round would take the challenge's.
+        if (!interactable || challengeActive || appController.leveledChallengeNumber == 0)
         {
             return;
         }
