@@ -53,21 +53,22 @@ public static class ChallengesPanel
         tubeMaterial.name = "Tube";
         Color[] tubeColors = { new Color(0.9f, 0.9f, 0.9f), new Color(0.3f, 0.6f, 1f) };
 
-        global::Build.Set(controller, "appController", app);
-        global::Build.Set(controller, "gameController", game);
-        global::Build.Set(controller, "menuController", menu);
-        global::Build.Set(controller, "challengeButtonObject", challengeButton.gameObject);
-        global::Build.Set(controller, "panel", panel);
-        global::Build.Set(controller, "outPosition", outPosition);
-        global::Build.Set(controller, "inPosition", inPosition);
-        global::Build.Set(controller, "panelAnim", panelAnim);
-        global::Build.Set(controller, "levelButtons", levelButtons);
-        global::Build.Set(controller, "completedMarks", completedMarks);
-        global::Build.Set(controller, "levelMenu", levelMenu);
-        global::Build.Set(controller, "levelTitleText", levelTitleText);
-        global::Build.Set(controller, "levelGoalText", levelGoalText);
-        global::Build.Set(controller, "tubeMaterial", tubeMaterial);
-        global::Build.Set(controller, "tubeColors", tubeColors);
+        global::Build.Set(controller,
+            "appController", app,
+            "gameController", game,
+            "menuController", menu,
+            "challengeButtonObject", challengeButton.gameObject,
+            "panel", panel,
+            "outPosition", outPosition,
+            "inPosition", inPosition,
+            "panelAnim", panelAnim,
+            "levelButtons", levelButtons,
+            "completedMarks", completedMarks,
+            "levelMenu", levelMenu,
+            "levelTitleText", levelTitleText,
+            "levelGoalText", levelGoalText,
+            "tubeMaterial", tubeMaterial,
+            "tubeColors", tubeColors);
 
         return controller;
     }

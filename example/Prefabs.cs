@@ -63,18 +63,19 @@ public static class Prefabs
             new Color(0f, 1f, 0f)
         };
 
-        Build.Set(platform, "radius", 3f);
-        Build.Set(platform, "colors", colors);
-        Build.Set(platform, "moveAmplitude", 25f);
-        Build.Set(platform, "moveSpeed", 3f);
-        Build.Set(platform, "fadeDuration", 0.3f);
-        Build.Set(platform, "anim", anim);
-        Build.Set(platform, "scoreText", scoreText);
-        Build.Set(platform, "flavorText", flavorText);
-        Build.Set(platform, "spot", spot);
-        Build.Set(platform, "shooter", shooter);
-        Build.Set(platform, "shooterBarrel", barrel);
-        Build.Set(platform, "checker", checker);
+        Build.Set(platform,
+            "radius", 3f,
+            "colors", colors,
+            "moveAmplitude", 25f,
+            "moveSpeed", 3f,
+            "fadeDuration", 0.3f,
+            "anim", anim,
+            "scoreText", scoreText,
+            "flavorText", flavorText,
+            "spot", spot,
+            "shooter", shooter,
+            "shooterBarrel", barrel,
+            "checker", checker);
 
         Engine.MakeAsset(root);
         return root;

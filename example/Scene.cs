@@ -52,9 +52,7 @@ public class Scene
         shop = ShopPanel.Build(canvas, app, game, menu);
         pole = Build.Node("Pole", null).transform;
 
-        Build.Set(app, "gameController", game);
-        Build.Set(app, "menuController", menu);
-        Build.Set(app, "challengesController", challenges);
+        Build.Set(app, "gameController", game, "menuController", menu, "challengesController", challenges);
 
         MakeServices();
         MakeCamera();
@@ -69,8 +67,7 @@ public class Scene
         Build.Add<TimerManager>("Timer", null);
         Build.Add<FirebaseController>("Firebase", null);
         TenjinController tenjin = Build.Add<TenjinController>("Tenjin", null);
-        Build.Set(tenjin, "APIKEY_IOS", "YOUR_TENJIN_API_KEY");
-        Build.Set(tenjin, "APIKEY_GOOGLE", "YOUR_TENJIN_API_KEY");
+        Build.Set(tenjin, "APIKEY_IOS", "YOUR_TENJIN_API_KEY", "APIKEY_GOOGLE", "YOUR_TENJIN_API_KEY");
 
         // The consent toggle of the settings panel, and the manager that answers its state.
         ToggleButton toggle = Build.Add<ToggleButton>("ConsentToggle", canvas, true);
@@ -91,10 +88,8 @@ public class Scene
     {
         cameraRig = Build.Add<CameraRig>("CameraRig", null);
         cameraRig.transform.localPosition = new Vector3(0, 0, -8);
-        Build.Set(cameraRig, "cam", Build.Add<Camera>("Main Camera", cameraRig.transform));
-        Build.Set(cameraRig, "transformToFollow", player.transform);
-        Build.Set(cameraRig, "cameraZoomInPos", new Vector3(0, 0, 2));
-        Build.Set(cameraRig, "panAnim", cameraRig.gameObject.AddComponent<Animation>());
+        Build.Set(cameraRig, "cam", Build.Add<Camera>("Main Camera", cameraRig.transform), "transformToFollow", player.transform,
+            "cameraZoomInPos", new Vector3(0, 0, 2), "panAnim", cameraRig.gameObject.AddComponent<Animation>());
 
         deathZone = Build.Add<DeathZone>("DeathZone", null);
         deathZone.transform.localPosition = new Vector3(0, 0, -20);
@@ -115,7 +110,7 @@ public class Scene
             balls[i].SetActive(i == 0);
         }
 
-        Set(player, "appController", app, "gameController", game, "challengesController", challenges,
+        Build.Set(player, "appController", app, "gameController", game, "challengesController", challenges,
             "confettiParticles", new[] { Build.Add<ParticleSystem>("Confetti", player.transform) },
             "flavorStrings", new[] { "Nice!", "Great!", "Perfect!" },
             "jumpVelocity", 10f, "deathBounceScalar", 2f, "maxYVelBase", 10f, "maxMaxYVel", 20f, "yVelStep", 1f,
@@ -158,7 +153,7 @@ public class Scene
         GameObject tube = Prefabs.Tube();
         tube.GetComponentInChildren<MeshRenderer>().sharedMaterial = tubeMaterial;
 
-        Set(game, "unlockViewBalls", viewBalls,
+        Build.Set(game, "unlockViewBalls", viewBalls,
             "unlockViewParticles", new[] { Build.Add<ParticleSystem>("UnlockParticles", view.transform) },
             "unlockText", unlockText, "unlockSound", Clip("unlock"),
             "challengeOrderStrings", Repeat("0123456", 16),
@@ -214,7 +209,7 @@ public class Scene
         RectTransform sliderEnd = (RectTransform)Ui<Image>("SliderEnd", canvas).transform;
         sliderEnd.anchoredPosition = new Vector2(400, 0);
 
-        Set(menu, "settingsAnimation", settings, "loadingIcon", loadingIcon, "blackFrost", blackFrost,
+        Build.Set(menu, "settingsAnimation", settings, "loadingIcon", loadingIcon, "blackFrost", blackFrost,
             "colorOrderInputField", Ui<InputField>("ColorOrderInput", canvas), "tubeColorField", Ui<InputField>("TubeColorInput", canvas),
             "appController", app, "gameController", game, "challengesController", challenges, "shopController", shop,
             "infoFrostAnim", infoFrost, "infoAnim", Ui<Animation>("Info", canvas), "infoScroll", Ui<ScrollRect>("InfoScroll", canvas),
@@ -269,12 +264,6 @@ public class Scene
     {
         component.gameObject.SetActive(false);
         return component;
-    }
-
-    private static void Set(object target, params object[] fieldsAndValues)
-    {
-        for (int i = 0; i < fieldsAndValues.Length; i += 2)
-            Build.Set(target, (string)fieldsAndValues[i], fieldsAndValues[i + 1]);
     }
 
     private static Sprite Placeholder(string name)

@@ -49,18 +49,19 @@ public static class ShopPanel
 
         RectTransform selectedMark = (RectTransform)global::Build.Node("SelectedMark", panel, true).transform;
 
-        global::Build.Set(shop, "appController", app);
-        global::Build.Set(shop, "gameController", game);
-        global::Build.Set(shop, "menuController", menu);
-        global::Build.Set(shop, "shopButtonObject", shopButton.gameObject);
-        global::Build.Set(shop, "panel", panel);
-        global::Build.Set(shop, "outPosition", outPosition);
-        global::Build.Set(shop, "inPosition", inPosition);
-        global::Build.Set(shop, "panelAnim", panelAnim);
-        global::Build.Set(shop, "ballButtons", ballButtons);
-        global::Build.Set(shop, "lockedMarks", lockedMarks);
-        global::Build.Set(shop, "selectedMark", selectedMark);
-        global::Build.Set(shop, "ballSprites", ballSprites);
+        global::Build.Set(shop,
+            "appController", app,
+            "gameController", game,
+            "menuController", menu,
+            "shopButtonObject", shopButton.gameObject,
+            "panel", panel,
+            "outPosition", outPosition,
+            "inPosition", inPosition,
+            "panelAnim", panelAnim,
+            "ballButtons", ballButtons,
+            "lockedMarks", lockedMarks,
+            "selectedMark", selectedMark,
+            "ballSprites", ballSprites);
 
         return shop;
     }

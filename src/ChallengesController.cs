@@ -162,7 +162,7 @@ public class ChallengesController : MonoBehaviour
 
         SetOut(false);
         menuController.SetTotalDistance(index);
-        tubeMaterial.color = tubeColors[1 % tubeColors.Length];
+        tubeMaterial.color = tubeColors[1];
         menuController.PlayButtonSound();
 
         gameController.RestartWithLevel(index, false);
@@ -250,6 +250,5 @@ public class ChallengesController : MonoBehaviour
     private void RestartFreePlay()
     {
         gameController._Restart(false, "0123456", false, appController.interstitialDuringChallenge, false);
-        menuController.startButtonClickable = true;
     }
 }
