@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Challenge mode (job 9) and the level mode finish (job 7), played through the example's scene.
+/// Challenge mode (job 9), played through the example's scene; the level mode finish is in AppTests.
 /// </summary>
 public class ChallengeTests
 {
@@ -97,20 +97,6 @@ public class ChallengeTests
         play.Run("wait 1");
         Assert.True(Shown("ScoreText") && !Shown("PointsScored"));
         Assert.Matches("^[1-9]", play.Text("ScoreText"));
-    }
-
-    [Fact]
-    public void LevelFinishAdvancesTheLevelByOne()
-    {
-        Play play = new Play("seed 5", "pref LeveledChallengeNumber 1");
-        play.StartRound();
-        Until(play, null, () => play.Text("ContinueText") == "Tap to Continue");
-        Assert.Equal("Level 1\nPassed!", play.Text("LevelFailText"));
-        Assert.Equal(2, PlayerPrefs.GetInt("LeveledChallengeNumber"));
-
-        play.Run("click MenuController.OnContinueTapped", "wait 1");
-        Assert.Equal("2", play.Text("LevelNow"));
-        Assert.Equal("3", play.Text("LevelNext"));
     }
 
     /// <summary>
