@@ -1,5 +1,5 @@
-// Stand-in for the app store's billing of the one in-app product (remove ads): it answers unpaid.
-// Only a test's own call to AnswerPaid(true) makes later answers paid.
+// Stand-in for the app store's billing of the one in-app product (remove ads): it answers unpaid, on the
+// next frame as a store's callback would. Only a test's own call to AnswerPaid(true) makes later answers paid.
 using System;
 
 public static class Billing
@@ -18,20 +18,25 @@ public static class Billing
 
     public static void Purchase(string productId, Action<Answer> onAnswer)
     {
-        Console.WriteLine("[Billing] Purchase " + productId + " -> " + (answerPaid ? "paid" : "unpaid"));
-        onAnswer(MakeAnswer(productId));
+        Reply("Purchase", productId, onAnswer);
     }
 
     public static void Restore(string productId, Action<Answer> onAnswer)
     {
-        Console.WriteLine("[Billing] Restore " + productId + " -> " + (answerPaid ? "paid" : "unpaid"));
-        onAnswer(MakeAnswer(productId));
+        Reply("Restore", productId, onAnswer);
     }
 
     public static void AnswerPaid(bool paid)
     {
         Console.WriteLine("[Billing] AnswerPaid " + paid);
         answerPaid = paid;
+    }
+
+    private static void Reply(string call, string productId, Action<Answer> onAnswer)
+    {
+        Console.WriteLine("[Billing] " + call + " " + productId + " -> " + (answerPaid ? "paid" : "unpaid"));
+        Answer answer = MakeAnswer(productId);
+        UnityEngine.Engine.Later(() => onAnswer(answer));
     }
 
     private static Answer MakeAnswer(string productId)

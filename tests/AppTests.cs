@@ -128,8 +128,9 @@ public class AppTests
     {
         Play play = new Play("pref LeveledChallengeNumber 1");
         play.Run("wait 1.5", "click MenuController.OnRemoveAdsButton");
-        Assert.True(Ui<Image>(play, "LoadingIcon").transform.parent.Find("BlackFrost").gameObject.activeSelf);
+        Assert.True(Ui<Image>(play, "LoadingIcon").enabled); // until the store answers
         play.Run("wait 0.5");
+        Assert.False(Ui<Image>(play, "LoadingIcon").enabled);
         Assert.Contains("[Billing] Purchase remove_ads -> unpaid", play.Printed);
         Assert.False(play.scene.app.isPremium);
         Assert.False(play.scene.ads.isPremiumUser);

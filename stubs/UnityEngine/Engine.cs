@@ -810,6 +810,15 @@ public static class Engine
             ExceptionDispatchInfo.Capture(task.Exception.InnerException).Throw();
     }
 
+    /// <summary>
+    /// For the stand-ins of outside services: runs the action on the engine's thread before the next
+    /// frame's scripts (or at the end of the current frame), as a callback from a native plugin would.
+    /// </summary>
+    internal static void Later(Action action)
+    {
+        new Task(action).Start(scheduler);
+    }
+
     private static void RunPending()
     {
         while (scheduler.RunOne())
