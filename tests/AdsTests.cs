@@ -115,16 +115,16 @@ public class AdsTests
         play.Run("wait 1.1", "pause 0.2");
         Assert.DoesNotContain("ShowInterstitialAd", play.Printed);
         play.Run("pause 1.1");
-        Assert.Equal(1, Count(play.Printed, "[MoPub] ShowInterstitialAd"));
+        Assert.Equal(1, play.Count("[MoPub] ShowInterstitialAd"));
 
         // A rewarded video whose ad took the player out of the app (the SDK's leaving event, which the
         // stand-in never sends): the return shows none, until two seconds of play after the reward.
         play.Run("click AdController.ShowRewardedVideo");
         play.scene.ads.hasShownRewardedVideo = true;
         play.Run("pause 1.1");
-        Assert.Equal(1, Count(play.Printed, "[MoPub] ShowInterstitialAd"));
+        Assert.Equal(1, play.Count("[MoPub] ShowInterstitialAd"));
         play.Run("wait 2.1", "pause 1.1");
-        Assert.Equal(2, Count(play.Printed, "[MoPub] ShowInterstitialAd"));
+        Assert.Equal(2, play.Count("[MoPub] ShowInterstitialAd"));
     }
 
     [Fact]
@@ -133,10 +133,10 @@ public class AdsTests
         Play play = new Play();
         MoPubAndroid.noFill = true;
         play.Run("wait 12");
-        Assert.Equal(6, Count(play.Printed, "RequestInterstitialAd"));
-        Assert.Equal(6, Count(play.Printed, "RequestRewardedVideo"));
+        Assert.Equal(6, play.Count("RequestInterstitialAd"));
+        Assert.Equal(6, play.Count("RequestRewardedVideo"));
         // The banner retries every 5 s without a limit.
-        Assert.Equal(3, Count(play.Printed, "CreateBanner"));
+        Assert.Equal(3, play.Count("CreateBanner"));
         // Nothing loaded: an ad that is due does not show.
         Assert.False(WillShow(play, 30, 4));
     }
@@ -181,7 +181,9 @@ public class AdsTests
     {
         int deaths = play.scene.app.totalDeathCount;
         play.StartRound();
-        play.Run("wait 1", "move 0.6", "move 0.7", "move 0.8", "move 0.9", "wait 5", "release");
+        play.Run("wait 1");
+        play.TurnPoleAway();
+        play.Run("wait 5", "release");
         Assert.Equal(deaths + 1, play.scene.app.totalDeathCount);
         Assert.True(play.scene.menu.startButtonClickable);
     }
@@ -194,13 +196,5 @@ public class AdsTests
             at = text.IndexOf(part, at, StringComparison.Ordinal);
             Assert.True(at >= 0, "missing in order: " + part);
         }
-    }
-
-    private static int Count(string text, string part)
-    {
-        int count = 0;
-        for (int at = text.IndexOf(part, StringComparison.Ordinal); at >= 0; at = text.IndexOf(part, at + 1, StringComparison.Ordinal))
-            count++;
-        return count;
     }
 }

@@ -111,12 +111,12 @@ public class AppTests
         play.Run("wait 4");
         Assert.Equal("Level 1\nPassed!", play.Text("LevelFailText"));
         Assert.Equal(2, PlayerPrefs.GetInt("LeveledChallengeNumber"));
-        Assert.Equal(1, Count(play.Printed, "ShowInterstitialAd"));
+        Assert.Equal(1, play.Count("ShowInterstitialAd"));
 
         play.Run("click MenuController.OnContinueTapped", "wait 1");
         Assert.Null(play.Text("LevelFailText"));
         Assert.Equal("2", play.Text("LevelNow"));
-        Assert.Equal(1, Count(play.Printed, "ShowInterstitialAd"));
+        Assert.Equal(1, play.Count("ShowInterstitialAd"));
 
         play = new Play(true);
         Assert.Equal("2", play.Text("LevelNow"));
@@ -213,12 +213,9 @@ public class AppTests
     /// </summary>
     private static void Die(Play play)
     {
-        play.Run("release", "press 0.5", "move 0.6", "move 0.7", "move 0.8", "move 0.9", "wait 1.5");
-    }
-
-    private static int Count(string text, string part)
-    {
-        return text.Split(part).Length - 1;
+        play.Run("release", "press 0.5");
+        play.TurnPoleAway();
+        play.Run("wait 1.5");
     }
 
     /// <summary>

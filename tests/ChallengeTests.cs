@@ -17,7 +17,7 @@ public class ChallengeTests
         Assert.Equal("Reach 5 platforms", play.Text("Goal"));
 
         play.StartRound();
-        Assert.True(Shown("ProgressSlider"));
+        Assert.True(Play.Shown("ProgressSlider"));
         Assert.Null(play.Text("Goal"));
         Until(play, "spot", () => play.Text("LevelFailText") == "COMPLETE!");
         Until(play, null, () => play.Text("ContinueText") == "Tap to Continue");
@@ -31,7 +31,7 @@ public class ChallengeTests
         // A tap on start closes the panel to the home screen; the next one starts free play.
         play.Run("click MenuController.OnStartButton", "wait 1");
         Assert.False(play.scene.challenges.GetChallengePanelOut());
-        Assert.True(Shown("StartButton"));
+        Assert.True(Play.Shown("StartButton"));
         play.StartRound();
         play.Run("wait 1");
         Assert.Matches("^[1-9]", play.Text("ScoreText"));
@@ -53,7 +53,7 @@ public class ChallengeTests
         Play play = new Play(ChallengeMode);
         play.Run("click ChallengesController.OnChallengeButton", "click ChallengesController.OnLevelButton 3", "wait 1");
         play.StartRound();
-        Assert.True(Shown("PointsScored") && !Shown("ColorZone") && !Shown("ProgressSlider"));
+        Assert.True(Play.Shown("PointsScored") && !Play.Shown("ColorZone") && !Play.Shown("ProgressSlider"));
         Until(play, "spot", () => play.Text("PointsScored") == "10");
         Assert.Null(play.Text("LevelFailText"));
         Until(play, "spot", () => play.Text("LevelFailText") == "COMPLETE!");
@@ -61,7 +61,7 @@ public class ChallengeTests
         play = new Play(ChallengeMode);
         play.Run("click ChallengesController.OnChallengeButton", "click ChallengesController.OnLevelButton 4", "wait 1");
         play.StartRound();
-        Assert.True(Shown("ColorZone") && !Shown("PointsScored"));
+        Assert.True(Play.Shown("ColorZone") && !Play.Shown("PointsScored"));
         Until(play, "shooter", () => play.Text("ColorZone") == "blue");
         Assert.Null(play.Text("LevelFailText"));
         Until(play, "shooter", () => play.Text("LevelFailText") == "COMPLETE!");
@@ -95,7 +95,7 @@ public class ChallengeTests
         Assert.False(play.Ahead().GetSpotEnabled());
         play.StartRound();
         play.Run("wait 1");
-        Assert.True(Shown("ScoreText") && !Shown("PointsScored"));
+        Assert.True(Play.Shown("ScoreText") && !Play.Shown("PointsScored"));
         Assert.Matches("^[1-9]", play.Text("ScoreText"));
     }
 
@@ -118,11 +118,6 @@ public class ChallengeTests
             }
             play.Steer(1f / 60f);
         }
-    }
-
-    private static bool Shown(string name)
-    {
-        return Array.Exists(UnityEngine.Object.FindObjectsOfType<GameObject>(), o => o.name == name);
     }
 
     private static bool Mark(Play play, int challenge)

@@ -55,6 +55,31 @@ public class Play
     public string Printed { get { return output.ToString(); } }
 
     /// <summary>
+    /// How many times the run has printed the text.
+    /// </summary>
+    public int Count(string printed)
+    {
+        return Printed.Split(printed).Length - 1;
+    }
+
+    /// <summary>
+    /// Whether an object of that name is active in the scene.
+    /// </summary>
+    public static bool Shown(string name)
+    {
+        return Array.Exists(UnityEngine.Object.FindObjectsOfType<GameObject>(), o => o.name == name);
+    }
+
+    /// <summary>
+    /// With the finger held at the middle, four quick drags turn the pole well away from the platform
+    /// ahead, so the ball misses it.
+    /// </summary>
+    public void TurnPoleAway()
+    {
+        Run("move 0.6", "move 0.7", "move 0.8", "move 0.9");
+    }
+
+    /// <summary>
     /// Presses start and holds the finger down in the middle of the screen.
     /// </summary>
     public void StartRound()

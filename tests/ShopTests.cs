@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -40,17 +39,17 @@ public class ShopTests
     {
         Play play = new Play("seed 5", "pref LeveledChallengeNumber 1", "pref LifetimeTotalGamesPlayed 1");
         Lose(play);
-        Assert.False(Shown("UnlockUse"));
-        Assert.True(Shown("StartButton"));
+        Assert.False(Play.Shown("UnlockUse"));
+        Assert.True(Play.Shown("StartButton"));
 
         Lose(play);
-        Assert.True(Shown("UnlockUse"));
+        Assert.True(Play.Shown("UnlockUse"));
         Assert.Equal(0, ActiveBall(play));
 
         play.Run("click MenuController.OnUnlockUseButton", "wait 1");
         Assert.Equal(2, ActiveBall(play));
-        Assert.False(Shown("UnlockUse"));
-        Assert.True(Shown("StartButton") && Shown("Player") && Shown("Pole"));
+        Assert.False(Play.Shown("UnlockUse"));
+        Assert.True(Play.Shown("StartButton") && Play.Shown("Player") && Play.Shown("Pole"));
 
         play = new Play(true);
         Assert.Equal(2, ActiveBall(play));
@@ -63,7 +62,8 @@ public class ShopTests
     {
         play.Run("wait 1");
         play.StartRound();
-        play.Run("move 0.65", "move 0.8", "move 0.95", "wait 3", "release", "wait 2");
+        play.TurnPoleAway();
+        play.Run("wait 3", "release", "wait 2");
     }
 
     private static int ActiveBall(Play play)
@@ -79,10 +79,5 @@ public class ShopTests
             }
         }
         return active;
-    }
-
-    private static bool Shown(string name)
-    {
-        return Array.Exists(UnityEngine.Object.FindObjectsOfType<GameObject>(), o => o.name == name);
     }
 }
