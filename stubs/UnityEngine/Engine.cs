@@ -62,17 +62,9 @@ public static class Engine
         {
             go.asset = true;
             objects.Remove(go);
-            foreach (Component c in go.components)
-            {
-                MonoBehaviour mb = c as MonoBehaviour;
-                if (mb == null)
-                    continue;
-                behaviours.Remove(mb);
-                loaded.Remove(mb);
-                StopCoroutines(mb, co => true);
-                invokes.RemoveAll(i => i.target == mb);
-            }
         }
+        foreach (MonoBehaviour mb in BehavioursIn(root))
+            Unregister(mb);
     }
 
     public static void Frame(float dt)
@@ -323,33 +315,16 @@ public static class Engine
     internal static void ActiveChanged(GameObject go, bool before)
     {
         bool now = go.activeInHierarchy;
-        if (now == before || go.asset || cloning > 0)
+        if (now == before || go.asset || cloning > 0 || (now && loading))
             return;
-        if (now)
+        foreach (MonoBehaviour mb in BehavioursIn(go))
         {
-            if (loading)
-                return;
-            foreach (GameObject o in Subtree(go))
-            {
-                foreach (Component c in o.components.ToArray())
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if (mb != null && o.activeInHierarchy)
-                        Wake(mb);
-                }
-            }
-        }
-        else
-        {
-            foreach (GameObject o in Subtree(go))
-            {
-                foreach (Component c in o.components.ToArray())
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if (mb != null && !o.activeInHierarchy)
-                        Sleep(mb);
-                }
-            }
+            if (mb.go.activeInHierarchy != now)
+                continue;
+            if (now)
+                Wake(mb);
+            else
+                Sleep(mb);
         }
     }
 
@@ -365,6 +340,21 @@ public static class Engine
         list.Add(t.gameObject);
         foreach (Transform child in t.children)
             AddSubtree(child, list);
+    }
+
+    // The scripts on an object and all its children, in order, as they are now.
+    private static List<MonoBehaviour> BehavioursIn(GameObject root)
+    {
+        List<MonoBehaviour> list = new List<MonoBehaviour>();
+        foreach (GameObject o in Subtree(root))
+        {
+            foreach (Component c in o.components)
+            {
+                if (c is MonoBehaviour)
+                    list.Add((MonoBehaviour)c);
+            }
+        }
+        return list;
     }
 
     // ---- Destroy ----
@@ -411,22 +401,12 @@ public static class Engine
             List<GameObject> tree = Subtree(go);
             if (!go.asset)
             {
-                foreach (GameObject o in tree)
+                foreach (MonoBehaviour mb in BehavioursIn(go))
+                    Sleep(mb);
+                foreach (MonoBehaviour mb in BehavioursIn(go))
                 {
-                    foreach (Component c in o.components.ToArray())
-                    {
-                        if (c is MonoBehaviour)
-                            Sleep((MonoBehaviour)c);
-                    }
-                }
-                foreach (GameObject o in tree)
-                {
-                    foreach (Component c in o.components.ToArray())
-                    {
-                        MonoBehaviour mb = c as MonoBehaviour;
-                        if (mb != null && mb.awoken && !mb.destroyed)
-                            Send(mb, "OnDestroy");
-                    }
+                    if (mb.awoken && !mb.destroyed)
+                        Send(mb, "OnDestroy");
                 }
             }
             if (go.transform.parentT != null)
@@ -465,9 +445,13 @@ public static class Engine
     private static void Forget(Component c)
     {
         c.destroyed = true;
-        MonoBehaviour mb = c as MonoBehaviour;
-        if (mb == null)
-            return;
+        if (c is MonoBehaviour)
+            Unregister((MonoBehaviour)c);
+    }
+
+    // The engine no longer runs the script: no messages, coroutines or invokes.
+    private static void Unregister(MonoBehaviour mb)
+    {
         behaviours.Remove(mb);
         loaded.Remove(mb);
         StopCoroutines(mb, co => true);
@@ -512,17 +496,8 @@ public static class Engine
 
         if (cloning == 0)
         {
-            List<MonoBehaviour> made = new List<MonoBehaviour>();
-            foreach (GameObject o in Subtree(root))
-            {
-                foreach (Component c in o.components)
-                {
-                    if (c is MonoBehaviour)
-                        made.Add((MonoBehaviour)c);
-                }
-            }
             if (loading)
-                loaded.AddRange(made);
+                loaded.AddRange(BehavioursIn(root));
             else if (root.activeInHierarchy)
                 ActiveChanged(root, false);
         }
