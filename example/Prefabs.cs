@@ -51,21 +51,9 @@ public static class Prefabs
         TextMesh flavorText = Build.Add<TextMesh>("flavorText", root.transform);
         flavorText.transform.localPosition = new Vector3(0f, 3f, 0f);
 
-        // In ColorGameObject order: red, blue, yellow, pink, orange, teal, green.
-        Color[] colors = new Color[]
-        {
-            new Color(1f, 0f, 0f),
-            new Color(0f, 0f, 1f),
-            new Color(1f, 1f, 0f),
-            new Color(1f, 0.4f, 0.7f),
-            new Color(1f, 0.5f, 0f),
-            new Color(0f, 0.5f, 0.5f),
-            new Color(0f, 1f, 0f)
-        };
-
         Build.Set(platform,
             "radius", 3f,
-            "colors", colors,
+            "colors", Scene.Colors(),
             "moveAmplitude", 25f,
             "moveSpeed", 3f,
             "fadeDuration", 0.3f,

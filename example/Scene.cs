@@ -73,8 +73,8 @@ public class Scene
         ToggleButton toggle = Build.Add<ToggleButton>("ConsentToggle", canvas, true);
         toggle.btnToggle = Ui<Button>("ConsentButton", toggle.transform);
         toggle.btnToggle.gameObject.AddComponent<Image>();
-        toggle.imgToggleOn = Placeholder("toggle-on");
-        toggle.imgToggleOff = Placeholder("toggle-off");
+        toggle.imgToggleOn = Build.Placeholder("toggle-on");
+        toggle.imgToggleOff = Build.Placeholder("toggle-off");
         toggle.prefName = "GDPRConsent";
         Build.Set(Build.Add<GDPRConsentManager>("GDPR", null), "consentToggle", toggle);
 
@@ -266,16 +266,9 @@ public class Scene
         return component;
     }
 
-    private static Sprite Placeholder(string name)
-    {
-        Sprite sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-        sprite.name = name;
-        return sprite;
-    }
-
     private static Sprite[] Sprites(string off, string on)
     {
-        return new[] { Placeholder(off), Placeholder(on) };
+        return new[] { Build.Placeholder(off), Build.Placeholder(on) };
     }
 
     private static AudioClip Clip(string name)
@@ -294,14 +287,15 @@ public class Scene
     }
 
     /// <summary>
-    /// Red, blue, yellow, pink, orange, teal, green: the ColorGameObject order.
+    /// Red, blue, yellow, pink, orange, teal, green: the ColorGameObject order, for the menu's colour
+    /// zones and the platforms.
     /// </summary>
     public static Color[] Colors()
     {
         return new[]
         {
-            new Color(0.9f, 0.2f, 0.2f), new Color(0.2f, 0.4f, 0.9f), new Color(0.95f, 0.85f, 0.2f), new Color(0.95f, 0.5f, 0.75f),
-            new Color(0.95f, 0.55f, 0.15f), new Color(0.2f, 0.75f, 0.7f), new Color(0.3f, 0.8f, 0.3f)
+            new Color(1f, 0f, 0f), new Color(0f, 0f, 1f), new Color(1f, 1f, 0f), new Color(1f, 0.4f, 0.7f),
+            new Color(1f, 0.5f, 0f), new Color(0f, 0.5f, 0.5f), new Color(0f, 1f, 0f)
         };
     }
 }

@@ -31,8 +31,7 @@ public static class ShopPanel
 
         for (int i = 0; i < ballCount; i++)
         {
-            Sprite sprite = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
-            sprite.name = "ball" + i;
+            Sprite sprite = global::Build.Placeholder("ball" + i);
             ballSprites[i] = sprite;
 
             // A grid of 3 columns and 6 rows.
