@@ -182,6 +182,7 @@ public class AppController : MonoBehaviour
         }
         waitingForReviveReward = false;
 
+        menuController.StopRevive();
         menuController.HideRevive();
         StartCoroutine(gameController.Revive());
 

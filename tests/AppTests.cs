@@ -98,6 +98,23 @@ public class AppTests
     }
 
     /// <summary>
+    /// The revive stops its countdown: a revived round that passes its level keeps the finish screen
+    /// until "Tap to Continue".
+    /// </summary>
+    [Fact]
+    public void RevivedRoundThatPassesItsLevelWaitsForTapToContinue()
+    {
+        Play play = new Play("seed 5", "pref LeveledChallengeNumber 1");
+        play.Run("wait 1");
+        play.StartRound();
+        play.Run("wait 7", "click AppController.OnReviveButton", "wait 7.5");
+        Assert.Equal("Level 1\nPassed!", play.Text("LevelFailText"));
+        play.Run("wait 2.5");
+        Assert.Equal("Level 1\nPassed!", play.Text("LevelFailText"));
+        Assert.Equal("Tap to Continue", play.Text("ContinueText"));
+    }
+
+    /// <summary>
     /// The finish screen has its interstitial (a fourth death count); "Tap to Continue" must not show
     /// a second one on the way to the next level.
     /// </summary>
