@@ -1,6 +1,7 @@
 // Stand-in for the MoPub ads SDK (MoPubManager events, MoPubAndroid calls, MoPubBase types).
 // Requests answer at once through the MoPubManager events: loaded, or failed with "no fill" when
-// MoPubAndroid.noFill is true (starts from the environment variable MOPUB_NO_FILL = "1").
+// MoPubAndroid.noFill is true (starts from the environment variable MOPUB_NO_FILL = "1"). With
+// MOPUB_CLICK = "1" a shown rewarded video is clicked and leaves the application before its reward.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +85,8 @@ public static class MoPubManager
     internal static void RewardedVideoLoaded(string adUnitId) { OnRewardedVideoLoadedEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoFailed(string adUnitId, string error) { OnRewardedVideoFailedEvent?.Invoke(adUnitId, error); }
     internal static void RewardedVideoShown(string adUnitId) { OnRewardedVideoShownEvent?.Invoke(adUnitId); }
+    internal static void RewardedVideoClicked(string adUnitId) { OnRewardedVideoClickedEvent?.Invoke(adUnitId); }
+    internal static void RewardedVideoLeavingApplication(string adUnitId) { OnRewardedVideoLeavingApplicationEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoReceivedReward(string adUnitId, string label, float amount) { OnRewardedVideoReceivedRewardEvent?.Invoke(adUnitId, label, amount); }
     internal static void RewardedVideoClosed(string adUnitId) { OnRewardedVideoClosedEvent?.Invoke(adUnitId); }
 }
@@ -219,6 +222,11 @@ public static class MoPubAndroid
             return;
         }
         MoPubManager.RewardedVideoShown(adUnitId);
+        if (Environment.GetEnvironmentVariable("MOPUB_CLICK") == "1")
+        {
+            MoPubManager.RewardedVideoClicked(adUnitId);
+            MoPubManager.RewardedVideoLeavingApplication(adUnitId);
+        }
         MoPubManager.RewardedVideoReceivedReward(adUnitId, "", 1f);
         loadedRewardedVideos.Remove(adUnitId);
         MoPubManager.RewardedVideoClosed(adUnitId);

@@ -117,11 +117,10 @@ public class AdsTests
         play.Run("pause 1.1");
         Assert.Equal(1, play.Count("[MoPub] ShowInterstitialAd"));
 
-        // A rewarded video whose ad took the player out of the app (the SDK's leaving event, which the
-        // stand-in never sends): the return shows none, until two seconds of play after the reward.
-        play.Run("click AdController.ShowRewardedVideo");
-        play.scene.ads.hasShownRewardedVideo = true;
-        play.Run("pause 1.1");
+        // A rewarded video whose ad took the player out of the app: the return shows none, until two
+        // seconds of play after the reward.
+        Environment.SetEnvironmentVariable("MOPUB_CLICK", "1");
+        play.Run("click AdController.ShowRewardedVideo", "pause 1.1");
         Assert.Equal(1, play.Count("[MoPub] ShowInterstitialAd"));
         play.Run("wait 2.1", "pause 1.1");
         Assert.Equal(2, play.Count("[MoPub] ShowInterstitialAd"));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -121,8 +122,8 @@ public class AppTests
     [Fact]
     public void PassedLevelAdvancesAndIsSaved()
     {
-        Play play = new Play("seed 1", "pref LeveledChallengeNumber 1", "set AppController.DefaultLCount 3",
-            "set AppController.totalDeathCount 3");
+        Play play = new Play("seed 1", "pref LeveledChallengeNumber 1", "set AppController.DefaultLCount 3");
+        play.scene.app.totalDeathCount = 3;
         play.Run("wait 1.5");
         play.StartRound();
         play.Run("wait 4");
@@ -177,6 +178,23 @@ public class AppTests
         {
             Billing.AnswerPaid(false);
         }
+    }
+
+    /// <summary>
+    /// An inspector setting cannot pass the purchase: set refuses the hidden isPremiumUser.
+    /// </summary>
+    [Fact]
+    public void SetCannotMakeAPlayerPremium()
+    {
+        PlayerPrefs.DeleteAll();
+        Host host = new Host();
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        host.Run("set AdController.isPremiumUser true");
+        host.Run("wait 2");
+        Assert.Contains("AdController.isPremiumUser is not shown in the inspector", output.ToString());
+        Assert.False(host.scene.ads.isPremiumUser);
+        Assert.Contains("[MoPub] CreateBanner", output.ToString());
     }
 
     /// <summary>

@@ -78,17 +78,20 @@ public class PartsTests
         byte[] png = Png(2048, 2048);
         File.WriteAllBytes(path, png);
         Play play = new Play();
-        foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>())
-        {
-            if (field.name == "BackgroundUrl")
-                field.text = new Uri(path).AbsoluteUri;
-        }
-        play.Run("click GameController.OnBackgroundEnabled true", "click GameController.LoadBackground", "wait 0.1");
+        play.Run("type BackgroundUrl " + new Uri(path).AbsoluteUri, "click GameController.OnBackgroundEnabled true",
+            "click GameController.LoadBackground", "wait 0.1");
 
         Sprite sprite = UnityEngine.Object.FindObjectOfType<SpriteRenderer>().sprite;
         Assert.Equal(png, sprite.texture.loadedBytes);
         Assert.Equal(2048, sprite.texture.width);
         Assert.Equal(2048, sprite.texture.height);
+        Assert.Contains(new Uri(path).AbsoluteUri + " -> " + png.Length + " bytes", play.Printed);
+
+        // A missing file: its error is printed, the background stays empty and the game goes on.
+        play.Run("type BackgroundUrl " + new Uri(path + ".missing").AbsoluteUri, "click GameController.LoadBackground",
+            "wait 0.1");
+        Assert.Contains("Cannot open file: " + path + ".missing", play.Printed);
+        Assert.Empty(UnityEngine.Object.FindObjectOfType<SpriteRenderer>().sprite.texture.loadedBytes);
     }
 
     /// <summary>

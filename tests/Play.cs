@@ -31,6 +31,7 @@ public class Play
             Billing.AnswerPaid(false);
             MoPubAndroid.noFill = false;
             Environment.SetEnvironmentVariable("REMOTE_CONFIG", null);
+            Environment.SetEnvironmentVariable("MOPUB_CLICK", null);
         }
         Run(commands);
         Run("wait 0.1");

@@ -111,6 +111,7 @@ public class WWW : CustomYieldInstruction, IDisposable
             failure = "Cannot open file: " + path;
         else
             data = File.ReadAllBytes(path);
+        Engine.Later(() => Console.WriteLine("WWW " + url + " -> " + (failure ?? data.Length + " bytes")));
     }
 
     public string url { get; private set; }
