@@ -186,7 +186,7 @@ public class AppTests
     [Fact]
     public void SetCannotMakeAPlayerPremium()
     {
-        PlayerPrefs.DeleteAll();
+        Play.NewInstall();
         Host host = new Host();
         StringWriter output = new StringWriter();
         Console.SetOut(output);

@@ -26,15 +26,21 @@ public class Play
     {
         Console.SetOut(output);
         if (!relaunch)
-        {
-            PlayerPrefs.DeleteAll();
-            Billing.AnswerPaid(false);
-            MoPubAndroid.noFill = false;
-            Environment.SetEnvironmentVariable("REMOTE_CONFIG", null);
-            Environment.SetEnvironmentVariable("MOPUB_CLICK", null);
-        }
+            NewInstall();
         Run(commands);
         Run("wait 0.1");
+    }
+
+    /// <summary>
+    /// An empty device, and the stand-ins as a new run finds them.
+    /// </summary>
+    public static void NewInstall()
+    {
+        PlayerPrefs.DeleteAll();
+        Billing.AnswerPaid(false);
+        MoPubAndroid.noFill = false;
+        Environment.SetEnvironmentVariable("REMOTE_CONFIG", null);
+        Environment.SetEnvironmentVariable("MOPUB_CLICK", null);
     }
 
     public Play(params string[] commands) : this(false, commands)
