@@ -80,8 +80,6 @@ public class Scene
 
         Build.Set(Build.Add<AppVersion>("Version", canvas, true), "txtVersion", Ui<Text>("VersionText", canvas));
         Build.Add<LoadingSprite>("LoadingSprite", canvas, true);
-        URLButton url = Build.Add<URLButton>("MoreGamesButton", canvas, true);
-        Ui<Text>("MoreGamesLink", url.transform).text = " http://studio.example/games ";
     }
 
     private void MakeCamera()
@@ -189,6 +187,8 @@ public class Scene
 
         Animation settings = Ui<Animation>("Settings", canvas);
         Image settingsPanel = Ui<Image>("SettingsPanel", settings.transform);
+        URLButton url = Build.Add<URLButton>("MoreGamesButton", settings.transform, true);
+        Ui<Text>("MoreGamesLink", url.transform).text = " http://studio.example/games ";
         Slider progressSlider = Ui<Slider>("ProgressSlider", canvas);
         progressSlider.gameObject.SetActive(false);
         Slider levelSlider = Ui<Slider>("LevelProgressSlider", canvas);

@@ -238,6 +238,7 @@ public class AdController : Singleton<AdController>
 			// threshold 4, deaths 4, 8 and 12 trigger; a zero threshold from remote config would
 			// throw DivideByZeroException.
 			if (TimerManager.Instance.AdTimer >= maxAdDelay || Singleton<AppController>.Instance.totalDeathCount % playerDeathAdThreshHold == 0) {
+				isFirstAdShown = true;
 				return true;
 			}
 
@@ -299,7 +300,11 @@ public class AdController : Singleton<AdController>
         // Reset Ad Timer
         TimerManager.Instance.AdTimer = 0;
     }
-    void OnInterstitialExpiredEvent(string adUnitId) { }
+    void OnInterstitialExpiredEvent(string adUnitId)
+    {
+        _isInterstitialAvailable = false;
+        LoadInterstitials();
+    }
     void OnRewardedVideoLoadedEvent(string adUnitId)
     {
         _isRewardedVideoAvailable = true;
@@ -316,10 +321,18 @@ public class AdController : Singleton<AdController>
         }
     }
 
-    void OnRewardedVideoExpiredEvent(string adUnitId) { }
+    void OnRewardedVideoExpiredEvent(string adUnitId)
+    {
+        _isRewardedVideoAvailable = false;
+        LoadRewardedVideo();
+    }
     void OnRewardedVideoShownEvent(string adUnitId) { }
     void OnRewardedVideoClickedEvent(string adUnitId) { }
-    void OnRewardedVideoFailedToPlayEvent(string adUnitId, string error) { }
+    void OnRewardedVideoFailedToPlayEvent(string adUnitId, string error)
+    {
+        _isRewardedVideoAvailable = false;
+        LoadRewardedVideo();
+    }
     void OnRewardedVideoReceivedRewardEvent(string adUnitId, string label, float amount)
     {
         // Lets check users for app resume ad

@@ -528,7 +528,7 @@ public class GameController : MonoBehaviour
         }
 
         // Streak, revive and games-played unlocks are checked against ballCompletions, so they are
-        // queued again on each call until they are shown.
+        // queued again on each call until shown; showing one drops its queued copies.
         if (appController.daysInARow >= 2 && !appController.ballCompletions[9])
             indicesToUnlock.Add(9);
 
@@ -565,7 +565,7 @@ public class GameController : MonoBehaviour
         if (unlockAvailable)
         {
             StartCoroutine(ShowUnlockBall(indicesToUnlock[0], false, cameFromLevel));
-            indicesToUnlock.RemoveAt(0);
+            indicesToUnlock.RemoveAll(index => appController.ballCompletions[index]);
         }
         
         lastChallengeCount = appController.leveledChallengeNumber;
@@ -821,7 +821,7 @@ public class GameController : MonoBehaviour
         {
             yield return www;
             www.LoadImageIntoTexture(tex);
-            backgroundSprite.sprite = Sprite.Create(tex, new Rect(0, 0, 2048, 2048), Vector2.one * 0.5f);
+            backgroundSprite.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
         }
     }
 
@@ -873,7 +873,9 @@ public class GameController : MonoBehaviour
         rotationVelocity = 0;
         roundActive = false;
 
-        appController.lifetimeTotalGamesPlayed++;
+        // With leveling, UpdateBest has already counted this game.
+        if (!appController.LEVELING_ENABLED)
+            appController.lifetimeTotalGamesPlayed++;
         StartCoroutine(WaitThenSaveLifetimeTotalGamesPlayed());
 
         if (appController.vibrationEnabled) { Native.HapticFeedback(2); }
@@ -2473,8 +2475,8 @@ SpawnTube(startZ);
 
     bool UpdateBest(bool waitToSave = false)
     {
-        // Besides the best score, this always saves coins and counts a game played. The finish
-        // path also increments games played, so a completed leveling round counts twice.
+        // Besides the best score, this always saves coins and counts a game played (on the finish
+        // path too, which then leaves the count to this method).
         bool newBestScore = score > appController.bestScore;
 
         if (newBestScore)

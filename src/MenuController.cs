@@ -84,6 +84,7 @@ public class MenuController : MonoBehaviour
 
     private int recordPopupsActiveCount = 0;
     private float progressValue;
+    private Coroutine slideProgress;
 
     [SerializeField] private Image reviveImage;
     [SerializeField] private Image reviveFill;
@@ -207,7 +208,7 @@ public class MenuController : MonoBehaviour
         if (appController.leveledChallengeNumber == 0){
             levelProgressSlider.gameObject.SetActive(false);
         }
-        else {
+        else if (appController.LEVELING_ENABLED) {
             levelProgressSlider.gameObject.SetActive(true);
         }
 
@@ -695,8 +696,9 @@ public class MenuController : MonoBehaviour
     {
         float perc = (float)platformCount / (float)totalDistance;
 
-        StopCoroutine("SlideProgressPerc");
-        StartCoroutine(SlideProgressPerc(perc, dur));
+        if (slideProgress != null)
+            StopCoroutine(slideProgress);
+        slideProgress = StartCoroutine(SlideProgressPerc(perc, dur));
     }
 
     /// <summary>
@@ -735,7 +737,7 @@ public class MenuController : MonoBehaviour
 
         value = Mathf.Clamp(value, 0, 1);
 
-        Vector2 handlePos = sliderEndpoints[0].anchoredPosition + Vector2.right * (sliderEndpoints[1].anchoredPosition.x - sliderEndpoints[0].anchoredPosition.x) * progressValue;
+        Vector2 handlePos = sliderEndpoints[0].anchoredPosition + Vector2.right * (sliderEndpoints[1].anchoredPosition.x - sliderEndpoints[0].anchoredPosition.x) * Mathf.Clamp(progressValue, 0, 1);
         if (!(float.IsNaN(handlePos.x) || float.IsNaN(handlePos.y)))
         {
             handleImage.gameObject.GetComponent<RectTransform>().anchoredPosition = handlePos;

@@ -30,8 +30,11 @@ public class TenjinController : Singleton<TenjinController>
 
     void InitSDK(bool consentStatus)
     {
-        // The Google key is always used, on any platform.
+#if UNITY_IOS
+        instance = Tenjin.getInstance(APIKEY_IOS);
+#else
         instance = Tenjin.getInstance(APIKEY_GOOGLE);
+#endif
 
         // Set GDPR Consent status
         if (consentStatus)
@@ -52,9 +55,9 @@ public class TenjinController : Singleton<TenjinController>
 	{
 		if (pauseStatus) {
 			// App is now not in focus. You may want to sync any Tenjin meta data such as custom user id before the app halts.
-		} else { 
-			// App is back in focus.
-			Tenjin.getInstance (APIKEY_GOOGLE).Connect (); // Explicitly telling session data to update.
+		} else if (isSDKInitialized) {
+			// App is back in focus, after the consent answer.
+			instance.Connect (); // Explicitly telling session data to update.
 		}
 	}
 

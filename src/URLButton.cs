@@ -23,4 +23,9 @@ public class URLButton : MonoBehaviour
             }
         });
     }
+
+    private void OnDisable()
+    {
+        thisButton.onClick.RemoveAllListeners();
+    }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the MoPub ads SDK (MoPubManager events, MoPubAndroid calls, MoPubBase types).
 // Requests answer at once through the MoPubManager events: loaded, or failed with "no fill" when
 // MoPubAndroid.noFill is true (starts from the environment variable MOPUB_NO_FILL = "1"). With
-// MOPUB_CLICK = "1" a shown rewarded video is clicked and leaves the application before its reward.
+// MOPUB_CLICK = "1" a shown rewarded video is clicked and leaves the application before its reward;
+// with MoPubAndroid.failToPlay (MOPUB_FAIL_TO_PLAY = "1") it fails to play and is gone.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -84,6 +85,7 @@ public static class MoPubManager
     internal static void InterstitialDismissed(string adUnitId) { OnInterstitialDismissedEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoLoaded(string adUnitId) { OnRewardedVideoLoadedEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoFailed(string adUnitId, string error) { OnRewardedVideoFailedEvent?.Invoke(adUnitId, error); }
+    internal static void RewardedVideoFailedToPlay(string adUnitId, string error) { OnRewardedVideoFailedToPlayEvent?.Invoke(adUnitId, error); }
     internal static void RewardedVideoShown(string adUnitId) { OnRewardedVideoShownEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoClicked(string adUnitId) { OnRewardedVideoClickedEvent?.Invoke(adUnitId); }
     internal static void RewardedVideoLeavingApplication(string adUnitId) { OnRewardedVideoLeavingApplicationEvent?.Invoke(adUnitId); }
@@ -94,6 +96,7 @@ public static class MoPubManager
 public static class MoPubAndroid
 {
     public static bool noFill = Environment.GetEnvironmentVariable("MOPUB_NO_FILL") == "1";
+    public static bool failToPlay = Environment.GetEnvironmentVariable("MOPUB_FAIL_TO_PLAY") == "1";
 
     private static HashSet<string> loadedInterstitials = new HashSet<string>();
     private static HashSet<string> loadedRewardedVideos = new HashSet<string>();
@@ -219,6 +222,12 @@ public static class MoPubAndroid
         Console.WriteLine("[MoPub] ShowRewardedVideo " + adUnitId);
         if (!loadedRewardedVideos.Contains(adUnitId))
         {
+            return;
+        }
+        if (failToPlay)
+        {
+            loadedRewardedVideos.Remove(adUnitId);
+            MoPubManager.RewardedVideoFailedToPlay(adUnitId, "failed to play");
             return;
         }
         MoPubManager.RewardedVideoShown(adUnitId);

@@ -41,6 +41,13 @@ public class AdsTests
         InOrder(play.Printed.Substring(mark), "Changed consent: True", "[MoPub] GrantConsent", "[GameAnalytics] Initialize", "[Tenjin] OptIn");
         Assert.True(play.scene.app.gdprOptIn);
         Assert.Equal(1, PlayerPrefs.GetInt("isPersonalizedContentallowed"));
+
+        // A resume before the consent answer connects nothing; a resume after it connects again.
+        play = new Play(true, "pause 0");
+        Assert.DoesNotContain("[Tenjin]", play.Printed.Substring(0, play.Printed.IndexOf("Stored consent")));
+        int connects = play.Count("[Tenjin] Connect");
+        play.Run("pause 0");
+        Assert.Equal(connects + 1, play.Count("[Tenjin] Connect"));
     }
 
     [Fact]
@@ -138,6 +145,14 @@ public class AdsTests
         Assert.Equal(3, play.Count("CreateBanner"));
         // Nothing loaded: an ad that is due does not show.
         Assert.False(WillShow(play, 30, 4));
+
+        // A rewarded video that fails to play is requested again.
+        play = new Play();
+        play.Run("wait 1.1");
+        MoPubAndroid.failToPlay = true;
+        int requests = play.Count("RequestRewardedVideo");
+        play.Run("click AdController.ShowRewardedVideo");
+        Assert.Equal(requests + 1, play.Count("RequestRewardedVideo"));
     }
 
     private static bool WillShow(Play play, float adTimer, int deaths)

@@ -130,6 +130,7 @@ public class AppTests
         Assert.Equal("Level 1\nPassed!", play.Text("LevelFailText"));
         Assert.Equal(2, PlayerPrefs.GetInt("LeveledChallengeNumber"));
         Assert.Equal(1, play.Count("ShowInterstitialAd"));
+        Assert.Equal(1, play.scene.app.lifetimeTotalGamesPlayed);
 
         play.Run("click MenuController.OnContinueTapped", "wait 1");
         Assert.Null(play.Text("LevelFailText"));

@@ -57,25 +57,30 @@ public class PartsTests
     }
 
     /// <summary>
-    /// The URL button opens the text of its label, without the spaces around it.
+    /// The URL button opens the text of its label, without the spaces around it; once a click, also
+    /// after its settings were hidden for a challenge and shown again.
     /// </summary>
     [Fact]
     public void UrlButtonOpensItsLabelTrimmed()
     {
-        Play play = new Play();
+        Play play = new Play(FreePlay, LevelOne);
         play.Run("click URLButton");
         Assert.Contains("OpenURL http://studio.example/games" + Environment.NewLine, play.Printed);
+
+        play.Run("click ChallengesController.OnChallengeButton", "click ChallengesController.OnLevelButton 1", "wait 1",
+            "click ChallengesController.OnLevelMenuCancelButton", "wait 1", "click URLButton");
+        Assert.Equal(2, play.Count("OpenURL http://studio.example/games"));
     }
 
     /// <summary>
     /// The marketing switch shows the background, and LoadBackground fills it with the image that the
-    /// URL field names (a file URL here; the game makes a 2048 x 2048 sprite, so the image is that size).
+    /// URL field names (a file URL here), as a sprite of the image's size.
     /// </summary>
     [Fact]
     public void BackgroundLoadsFromAFileUrl()
     {
         string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "background.png");
-        byte[] png = Png(2048, 2048);
+        byte[] png = Png(64, 48);
         File.WriteAllBytes(path, png);
         Play play = new Play();
         play.Run("type BackgroundUrl " + new Uri(path).AbsoluteUri, "click GameController.OnBackgroundEnabled true",
@@ -83,8 +88,7 @@ public class PartsTests
 
         Sprite sprite = UnityEngine.Object.FindObjectOfType<SpriteRenderer>().sprite;
         Assert.Equal(png, sprite.texture.loadedBytes);
-        Assert.Equal(2048, sprite.texture.width);
-        Assert.Equal(2048, sprite.texture.height);
+        Assert.Equal(new Rect(0, 0, 64, 48), sprite.rect);
         Assert.Contains(new Uri(path).AbsoluteUri + " -> " + png.Length + " bytes", play.Printed);
 
         // A missing file: its error is printed, the background stays empty and the game goes on.

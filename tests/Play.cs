@@ -39,6 +39,7 @@ public class Play
         PlayerPrefs.DeleteAll();
         Billing.AnswerPaid(false);
         MoPubAndroid.noFill = false;
+        MoPubAndroid.failToPlay = false;
         Environment.SetEnvironmentVariable("REMOTE_CONFIG", null);
         Environment.SetEnvironmentVariable("MOPUB_CLICK", null);
     }

@@ -273,6 +273,9 @@ public sealed class Sprite : Object
 
     public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
     {
+        // As the engine: a rect outside the texture makes no sprite.
+        if (rect.x < 0 || rect.y < 0 || rect.x + rect.width > texture.width || rect.y + rect.height > texture.height)
+            throw new ArgumentException("Could not create sprite (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ") from a " + texture.width + "x" + texture.height + " texture.");
         Sprite sprite = new Sprite();
         sprite.texture = texture;
         sprite.rect = rect;

@@ -401,12 +401,6 @@ public class MonoBehaviour : Behaviour
         Engine.StopCoroutines(this, co => co == routine);
     }
 
-    public void StopCoroutine(string methodName)
-    {
-        string iterator = "<" + methodName + ">";
-        Engine.StopCoroutines(this, co => co.methodName == methodName || co.routine.GetType().Name.StartsWith(iterator, StringComparison.Ordinal));
-    }
-
     public void StopAllCoroutines()
     {
         Engine.StopCoroutines(this, co => true);
