@@ -55,7 +55,6 @@ public sealed class Coroutine : YieldInstruction
 
     internal readonly MonoBehaviour owner;
     internal readonly IEnumerator routine;
-    internal readonly string methodName;
     internal bool finished;
     internal Wait wait;
     internal int minFrame;
@@ -64,11 +63,10 @@ public sealed class Coroutine : YieldInstruction
     internal Coroutine waitingOn;
     internal CustomYieldInstruction custom;
 
-    internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+    internal Coroutine(MonoBehaviour owner, IEnumerator routine)
     {
         this.owner = owner;
         this.routine = routine;
-        this.methodName = methodName;
     }
 
     // Whether the coroutine resumes in the coroutine pass of this frame (after Update and Invoke).

@@ -221,7 +221,7 @@ public static class Engine
         }
         IEnumerator routine = result as IEnumerator;
         if (routine != null)
-            StartCoroutine(mb, routine, null);
+            StartCoroutine(mb, routine);
     }
 
     internal static void Report(Exception e)
@@ -591,7 +591,7 @@ public static class Engine
 
     // ---- Coroutines ----
 
-    internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+    internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
     {
         if (routine == null)
             throw new NullReferenceException("routine is null");
@@ -600,27 +600,10 @@ public static class Engine
             Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
             return null;
         }
-        Coroutine co = new Coroutine(owner, routine, methodName);
+        Coroutine co = new Coroutine(owner, routine);
         coroutines.Add(co);
         Step(co);
         return co;
-    }
-
-    internal static Coroutine StartCoroutine(MonoBehaviour owner, string methodName)
-    {
-        MethodInfo m = FindMethod(owner.GetType(), methodName);
-        if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType) || m.GetParameters().Length != 0)
-        {
-            Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-            return null;
-        }
-        if (owner.destroyed || !owner.go.activeInHierarchy)
-        {
-            Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
-            return null;
-        }
-        IEnumerator routine = (IEnumerator)m.Invoke(owner, BindingFlags.DoNotWrapExceptions, null, null, null);
-        return StartCoroutine(owner, routine, methodName);
     }
 
     internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
@@ -681,7 +664,7 @@ public static class Engine
         {
             Coroutine other = current as Coroutine;
             if (other == null)
-                other = StartCoroutine(co.owner, (IEnumerator)current, null);
+                other = StartCoroutine(co.owner, (IEnumerator)current);
             co.wait = other == null || other.finished ? Coroutine.Wait.Frame : Coroutine.Wait.Coroutine;
             co.waitingOn = other;
         }

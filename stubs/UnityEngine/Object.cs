@@ -383,12 +383,7 @@ public class MonoBehaviour : Behaviour
 
     public Coroutine StartCoroutine(IEnumerator routine)
     {
-        return Engine.StartCoroutine(this, routine, null);
-    }
-
-    public Coroutine StartCoroutine(string methodName)
-    {
-        return Engine.StartCoroutine(this, methodName);
+        return Engine.StartCoroutine(this, routine);
     }
 
     public void StopCoroutine(IEnumerator routine)
