@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 8: consent, ads, remote config, attribution.
+/// Consent, ads, remote config, attribution.
 /// </summary>
 public class AdsTests
 {

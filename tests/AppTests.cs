@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// AppController (issue 5): the launch from saved progress, the end of a round, the revive, the level
+/// AppController: the launch from saved progress, the end of a round, the revive, the level
 /// passed, the remove-ads purchase, the day streak and the saved settings.
 /// </summary>
 public class AppTests

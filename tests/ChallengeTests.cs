@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Challenge mode (job 9), played through the example's scene; the level mode finish is in AppTests.
+/// Challenge mode, played through the example's scene; the level mode finish is in AppTests.
 /// </summary>
 public class ChallengeTests
 {

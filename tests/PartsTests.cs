@@ -9,8 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The small parts the scene holds (issue 3, job 18): camera shake, ad timer, URL button, the
-/// background loaded from a URL, the death zone.
+/// The small parts the scene holds: camera shake, ad timer, URL button, the background loaded
+/// from a URL, the death zone.
 /// </summary>
 public class PartsTests
 {

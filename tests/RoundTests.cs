@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Play, spots, shooters and moving platforms (issue 4): a round as the player plays it, and the rules
-/// under it (easing ends, the row's removal at the back).
+/// Play, spots, shooters and moving platforms: a round as the player plays it, and the rules under
+/// it (easing ends, the row's removal at the back).
 /// </summary>
 public class RoundTests
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The ball shop (job 11) and ball unlocks (job 10), played through the example's scene.
+/// The ball shop and ball unlocks, played through the example's scene.
 /// </summary>
 public class ShopTests
 {
