@@ -458,10 +458,9 @@ public class GameController : MonoBehaviour
             SpawnNextTube();
         }
 
-        string platName = "p_reg";
         // The first platform is placed directly at firstPlatZPos; each later platform is
         // positioned relative to the last one spawned.
-        PlatformController pc = SpawnPlatform(platName, firstPlatZPos);
+        SpawnPlatform("p_reg", firstPlatZPos);
 
         for (int i = 1; i < initialPlatformCount; i++)
         {
@@ -723,10 +722,10 @@ public class GameController : MonoBehaviour
 
         // The count is taken once before the loop; the null check skips entries that have been
         // destroyed.
-        for (int i = spawnedPlatforms.Count, count = 0; count < i; count++)
+        for (int i = 0, count = spawnedPlatforms.Count; i < count; i++)
         {
-            if (spawnedPlatforms[count] != null)
-                spawnedPlatforms[count]._Update();
+            if (spawnedPlatforms[i] != null)
+                spawnedPlatforms[i]._Update();
         }
 
         // During the tutorial, the world only advances while tutorialMoving is set.
@@ -1184,8 +1183,7 @@ public class GameController : MonoBehaviour
             platformSpeedCounter = platformSpeedCount;
         }
 
-        float currentSliderMax = currentPlatformSpeed;
-        menuController.SetProgressPerc((int)platformCount, currentSliderMax);
+        menuController.SetProgressPerc((int)platformCount, currentPlatformSpeed);
     }
 
     public void OnLandedOnPlatform(bool hadSpot, bool wasMoving, bool hadShooter)
@@ -1364,7 +1362,7 @@ public class GameController : MonoBehaviour
             // Integer division of two floats cast back to int, so this is 0 until the target is
             // reached and 1 at exactly the target. With maxScore still -1 (no case matched) the
             // result is negative or zero.
-            completionPercentage = (int)((float)scoreToDisplay / (float)maxScore);
+            completionPercentage = (int)((float)scoreToDisplay / maxScore);
         }
         int currentComboStreakCount = displayCombo ? (int)shooterHitCount : -1;
         // Free play (index -1) shows the raw value; challenges cap the shown number at the target,
@@ -1839,7 +1837,7 @@ public class GameController : MonoBehaviour
         int firstIndex = spawnedPlatforms.IndexOf(player.GetLastPlatform());
         Debug.Log("first ind " + firstIndex);
         float angleRangeStart = 0;
-        float angleOffset = (270);
+        float angleOffset = 270;
 
         if (challengesController.GetChallengeActive())
         {
@@ -2245,8 +2243,7 @@ SpawnTube(startZ);
             // The spawn spacing is 1.3 times platformZSeparation, while MovePlatforms relays
             // platforms exactly one separation apart.
             float zPos =  lastSpawnedPlatform.GetZPos() + platformZSeparation * 1.3f;
-            string platName = "p_reg";
-            PlatformController pc = SpawnPlatform(platName, zPos);
+            SpawnPlatform("p_reg", zPos);
         }
     }
 
@@ -2269,7 +2266,6 @@ SpawnTube(startZ);
         platformScaleDownCounter = platformScaleDownCount;
 
         int platformIndex = spawnedPlatforms.IndexOf(platform);
-        int count = spawnedPlatforms.Count;
 
         int pitchIndex = 0;
 
@@ -2364,8 +2360,8 @@ SpawnTube(startZ);
     {
         // Progress is platformCount over totalDistance + 1. With totalDistance 9 and 4 platforms
         // cleared, the bar moves from 0.4 to 0.5.
-        float oldPerc = ((float)(platformCount)) / (menuController.totalDistance + 1);
-        float newPerc = ((float)(platformCount + 1)) / (menuController.totalDistance + 1);
+        float oldPerc = (float)platformCount / (menuController.totalDistance + 1);
+        float newPerc = (float)(platformCount + 1) / (menuController.totalDistance + 1);
 
 
         float lerpPerc = Mathf.Lerp(oldPerc, newPerc, perc);
@@ -2377,7 +2373,6 @@ SpawnTube(startZ);
     public IEnumerator MovePlatforms(float dur, PlatformController hitPlatform, bool hitLastSpot, float bounceDur)
     {
         int platCount = spawnedPlatforms.Count;
-        int tubeNowCount = spawnedTubes.Count;
 
         if (platCount == 0)
         {

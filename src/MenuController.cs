@@ -129,10 +129,10 @@ public class MenuController : MonoBehaviour
             pos.y = 380;
             fingerInstructionTransform.anchoredPosition = pos;
 
-            RectTransform colorZoneTextTransform = controlsInvertedText.GetComponent<RectTransform>();
-            pos = colorZoneTextTransform.anchoredPosition;
+            RectTransform controlsInvertedTextTransform = controlsInvertedText.GetComponent<RectTransform>();
+            pos = controlsInvertedTextTransform.anchoredPosition;
             pos.y = 500;
-            colorZoneTextTransform.anchoredPosition = pos;
+            controlsInvertedTextTransform.anchoredPosition = pos;
 
             RectTransform tapToRestartTextObjectTransform = tapToRestartTextObject.GetComponent<RectTransform>();
             pos = tapToRestartTextObjectTransform.sizeDelta;
@@ -694,7 +694,7 @@ public class MenuController : MonoBehaviour
     /// </summary>
     public void SetProgressPerc(int platformCount, float dur)
     {
-        float perc = (float)platformCount / (float)totalDistance;
+        float perc = (float)platformCount / totalDistance;
 
         if (slideProgress != null)
             StopCoroutine(slideProgress);

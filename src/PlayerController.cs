@@ -449,8 +449,7 @@ public class PlayerController : MonoBehaviour {
 				if (!finishedChallenge && !gameController.tutorialActive) {
 					// Picks a random element; flavorStrings must not be empty.
 					string flavorString = flavorStrings[Random.Range(0, flavorStrings.Length)];
-					bool hitSpot = hitLastSpot;
-					currentPlatform.PlayAnim(scoreToAdd, flavorString, hitSpot);
+					currentPlatform.PlayAnim(scoreToAdd, flavorString, hitLastSpot);
 				}
 			}
 
